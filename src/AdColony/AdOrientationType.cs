@@ -1,0 +1,12 @@
+namespace AdColony
+{
+	public enum AdOrientationType
+	{
+		AdColonyOrientationPortrait,
+		AdColonyOrientationLandscape,
+		/// <summary>
+		/// Names an orientation choice for ad display.
+		/// </summary>
+		AdColonyOrientationAll
+	}
+}
