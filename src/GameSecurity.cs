@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 // ReSharper disable once CheckNamespace
-public class GameSecurity {
+namespace GameSecurity {
 	#region Security Types
 	public class Decoder {
 		private byte[] _array;
@@ -310,7 +310,7 @@ public class GameSecurity {
 			return new SInt32(x);
 		}
 
-		public static explicit operator int(SInt32 x) {
+		public static implicit operator int(SInt32 x) {
 			return x.Get();
 		}
 
@@ -458,7 +458,7 @@ public class GameSecurity {
 			return new SInt64(x);
 		}
 
-		public static explicit operator long(SInt64 x) {
+		public static implicit operator long(SInt64 x) {
 			return x.Get();
 		}
 
@@ -594,7 +594,7 @@ public class GameSecurity {
 			return new SFloat(x);
 		}
 
-		public static explicit operator float(SFloat x) {
+		public static implicit operator float(SFloat x) {
 			return x.Get();
 		}
 

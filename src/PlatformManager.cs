@@ -1,9 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using GooglePlayGames;
-using GooglePlayGames.BasicApi;
-using UnityEngine.SocialPlatforms;
 using System.Collections.Generic;
 using UnityEngine.Advertisements;
 
