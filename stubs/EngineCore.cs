@@ -56,7 +56,7 @@ namespace UnityEngine
 			transform = new RectTransform();
 			transform.gameObject = this;
 			_components.Add(transform);
-			if (!_asset) Engine._objects.Add(this);
+			if (!_asset) Engine.Objects.Add(this);
 		}
 		public GameObject(string name, params Type[] components) : this(name) {
 			foreach (Type t in components) AddComponent(t);
@@ -195,7 +195,8 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool Quit;
 
-		internal static List<GameObject> _objects = new List<GameObject>();
+		/// <summary>Every live object, in the order made (the host finds what to tap and show here).</summary>
+		public static List<GameObject> Objects = new List<GameObject>();
 		internal static List<Behaviour> _live = new List<Behaviour>();
 		internal static List<Collider> _colliders = new List<Collider>();
 		internal static List<Coroutine> _coroutines = new List<Coroutine>();
@@ -210,8 +211,8 @@ namespace UnityEngine
 
 		/// <summary>Clears every object and starts the clock again, with the save folder under root.</summary>
 		public static void Reset(string root) {
-			foreach (GameObject go in _objects.ToArray()) Kill(go);
-			_objects.Clear(); _live.Clear(); _colliders.Clear(); _coroutines.Clear(); _destroyQueue.Clear(); _later.Clear();
+			foreach (GameObject go in Objects.ToArray()) Kill(go);
+			Objects.Clear(); _live.Clear(); _colliders.Clear(); _coroutines.Clear(); _destroyQueue.Clear(); _later.Clear();
 			_frame = 0; _phase = 0; _back = _backNext = false; _pendingScene = null; Quit = false;
 			Time.time = 0; Time.realtimeSinceStartup = 0;
 			Resources._cache.Clear();
@@ -221,11 +222,11 @@ namespace UnityEngine
 
 		/// <summary>Builds a scene at once (the host's first scene).</summary>
 		public static void LoadScene(string name) {
-			foreach (GameObject go in _objects.ToArray())
+			foreach (GameObject go in Objects.ToArray())
 				if (!go._destroyed && go.transform._parent == null && !go._keep) Kill(go);
 			_buildMode++;
 			try { Scenes[name](); } finally { _buildMode--; }
-			foreach (GameObject go in _objects.ToArray()) if (go.transform._parent == null) AwakeTree(go);
+			foreach (GameObject go in Objects.ToArray()) if (go.transform._parent == null) AwakeTree(go);
 		}
 
 		/// <summary>Presses the Back key: Input.GetKeyUp(KeyCode.Escape) holds in the next frame.</summary>
@@ -332,7 +333,7 @@ namespace UnityEngine
 			go._destroyed = true;
 			foreach (Component c in go._components) c._destroyed = true;
 			if (go.transform._parent != null) go.transform._parent._children.Remove(go.transform);
-			_objects.Remove(go);
+			Objects.Remove(go);
 			_live.RemoveAll(b => b._gameObject == go);
 			_colliders.RemoveAll(b => b._gameObject == go);
 			StopInactiveCoroutines();
