@@ -1,6 +1,7 @@
 // The start: builds LoadingScene, then runs frames and reads commands from standard input, one a line:
 //   wait SECONDS            runs that much game time in 1/50 s frames
-//   tap OBJECT METHOD [ARG] does what that object's button does (OBJECT#N: the Nth active object of that name)
+//   tap OBJECT METHOD [ARG] does what that object's button does: calls METHOD of the script on it or a parent
+//                           (OBJECT#N: the Nth active object of that name)
 //   back                    presses the Back key (it acts in the next frame)
 //   screen                  prints the text of every active Text
 // End of input, or Application.Quit, ends the run. The save, the settings and the saved games go under ./save.
@@ -51,12 +52,13 @@ public static class Program
 			if (go.name != parts[0] || !go.activeInHierarchy || --nth > 0) continue;
 			Button button = go.GetComponent<Button>();
 			if (button != null && !button.interactable) return "tap: " + objectName + " is not interactable";
-			foreach (MonoBehaviour script in go.GetComponentsInChildren<MonoBehaviour>()) {
-				MethodInfo m = script.GetType().GetMethod(method);
-				if (m == null || script.gameObject != go) continue;
+			// The button's script is on the object or, as for a cell's buy button, on a parent.
+			for (Transform t = go.transform; t != null; t = t.parent) {
+				MonoBehaviour script = t.GetComponent<MonoBehaviour>();
+				MethodInfo m = script == null ? null : script.GetType().GetMethod(method);
+				if (m == null) continue;
 				ParameterInfo[] p = m.GetParameters();
-				object[] values = p.Length == 0 ? null : new object[] { Convert.ChangeType(arg, p[0].ParameterType) };
-				m.Invoke(script, values);
+				m.Invoke(script, p.Length == 0 ? null : new object[] { Convert.ChangeType(arg, p[0].ParameterType) });
 				return "tap: " + objectName + "." + method;
 			}
 			return "tap: " + objectName + " has no " + method;

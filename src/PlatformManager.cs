@@ -130,6 +130,7 @@ public class PlatformManager : MonoBehaviour
 			}
 
 			Debug.Log("Not found google play saved data : " + key);
+			LoadResult(string.Empty, string.Empty, true);
 		}
 		else
 		{

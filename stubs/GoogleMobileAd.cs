@@ -1,5 +1,5 @@
 // Stand-in for the Google Mobile Ads interstitial plugin (static class GoogleMobileAd). Not the real
-// service: loading reports the interstitial loaded on a later frame; showing it prints a line.
+// service: loading reports the interstitial loaded five seconds later; showing it prints a line.
 using System;
 
 public static class GoogleMobileAd
@@ -10,13 +10,21 @@ public static class GoogleMobileAd
 	{
 	}
 
+	// The interstitial takes five seconds of game time to load, as over a network.
 	public static void LoadInterstitialAd()
 	{
-		UnityEngine.Engine.Later(() => {
+		After(250, () => {
 			if(OnInterstitialLoaded != null)
 			{
 				OnInterstitialLoaded();
 			}
+		});
+	}
+
+	static void After(int frames, Action action)
+	{
+		UnityEngine.Engine.Later(() => {
+			if(frames <= 1) action(); else After(frames - 1, action);
 		});
 	}
 
