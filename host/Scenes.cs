@@ -141,7 +141,9 @@ public static class Scenes
 		}
 		if (path == "UI/OkUI" || path == "UI/OkCancelUI" || path == "UI/NewgameUI") {
 			OkCancelUI popup = Make(name, null, typeof(Canvas), typeof(OkCancelUI)).GetComponent<OkCancelUI>();
-			popup._msgText = Label("Message", popup.transform, "");
+			// The new-game popup's question is part of its prefab: it gets no message from the scripts.
+			Text message = Label("Message", popup.transform, path == "UI/NewgameUI" ? "Load your saved game from the cloud? CANCEL starts a new game." : "");
+			if (path != "UI/NewgameUI") popup._msgText = message;
 			popup._okText = Label("OK", popup.transform, "OK");
 			if (path != "UI/OkUI") popup._cancelText = Label("Cancel", popup.transform, "CANCEL");
 			return popup.gameObject;
