@@ -123,8 +123,11 @@ public static class Scenes
 		if (type == typeof(Font)) return new Font { name = name };
 		if (type != typeof(UnityEngine.Object) && type != typeof(GameObject)) return null;
 
-		if (path == "Prefabs/Enemy") return UnitObject("Enemy", TEAM.ENEMY);
-		if (path == "Prefabs/AI") return UnitObject("AI", TEAM.PLAYER);
+		if (path == "Prefabs/Enemy" || path == "Prefabs/AI") {
+			GameObject unit = UnitObject(name, path == "Prefabs/Enemy" ? TEAM.ENEMY : TEAM.PLAYER);
+			unit.SetActive(false);
+			return unit;
+		}
 		if (path.StartsWith("Prefabs/Person/") || path.StartsWith("Prefabs/Zombie/")) return Body(name, null);
 		if (path == "Prefabs/Bullet") return Make("Bullet", null, typeof(Bullet));
 		if (path.StartsWith("Prefabs/Building/")) return Building(name);
@@ -172,7 +175,7 @@ public static class Scenes
 		return camera;
 	}
 
-	/// <summary>A pooled unit: stored inactive, with its team, agent, collider and hp bar.</summary>
+	/// <summary>A unit with its team, agent, collider and hp bar (the pooled ones are stored inactive).</summary>
 	static GameObject UnitObject(string name, TEAM team)
 	{
 		GameObject go = Make(name, null, typeof(Unit), typeof(NavMeshAgent), typeof(SphereCollider));
@@ -182,7 +185,6 @@ public static class Scenes
 		unit._hpUI = Make("HpUI", go.transform);
 		unit._hpUI.transform.localPosition = new Vector3(0, 2.5f, 0);
 		unit._hpBar = Make("HpBar", unit._hpUI.transform);
-		if (team == TEAM.ENEMY || name == "AI") go.SetActive(false);
 		return go;
 	}
 

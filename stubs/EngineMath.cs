@@ -111,7 +111,7 @@ namespace UnityEngine
 		/// <summary>From min up to, but not including, max.</summary>
 		public static int Range(int min, int max) { return max <= min ? min : _random.Next(min, max); }
 		/// <summary>From min to max, both included.</summary>
-		public static float Range(float min, float max) { return min + (float)_random.NextDouble() * (max - min); }
+		public static float Range(float min, float max) { return min + (float)(_random.Next() / (double)(int.MaxValue - 1)) * (max - min); }
 	}
 
 	public struct Color
