@@ -478,6 +478,8 @@ public class PurchaseManager : MonoBehaviour
 			return;
 		}
 
+		_registerFinished = true;
+
 		NanoXMLDocument doc = new NanoXMLDocument(result._result);
 		if(doc == null)
 			return;

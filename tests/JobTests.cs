@@ -204,7 +204,7 @@ public class JobTests
 		Assert.Equal(4, UserManager.GetFood());
 
 		using (HttpListener server = Play.Listen("/", form => "<result msg=\"3\" t_id=\"" + form["t_id"] + "\" p_id=\"" + form["p_id"] + "\"/>")) {
-			Play.PointPurchaseServerAt(server);
+			Play.PointPurchaseServerAt(Play.Url(server));
 			AndroidInAppPurchaseManager.PayNextPurchase();
 			Play.Tap("ShopUI", "Buy", "1");
 			Play.WaitUntil(() => UserManager.GetFood() > 4, 10, true);

@@ -185,8 +185,8 @@ public static class Play
 	}
 
 	/// <summary>Points the purchase server's address at the listener on this machine.</summary>
-	public static void PointPurchaseServerAt(HttpListener server)
+	public static void PointPurchaseServerAt(string url)
 	{
-		typeof(PurchaseManager).GetField("IAP_SERVER", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Url(server));
+		typeof(PurchaseManager).GetField("IAP_SERVER", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, url);
 	}
 }
