@@ -8,9 +8,7 @@ using System.Collections.Generic;
 
 public enum GooglePurchaseState
 {
-	ePurchased,
-	eCanceled,
-	eRefunded
+	ePurchased
 }
 
 public class GooglePurchaseTemplate

@@ -49,7 +49,6 @@ namespace UnityEngine
 		public Transform transform;
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) {
 			this.name = name;
 			_asset = Engine._assetMode > 0;
@@ -63,7 +62,6 @@ namespace UnityEngine
 		}
 
 		public GameObject gameObject { get { return this; } }
-		public bool activeSelf { get { return _active; } }
 		public bool activeInHierarchy {
 			get { return _active && !_destroyed && (transform._parent == null || transform._parent.gameObject.activeInHierarchy); }
 		}
@@ -120,9 +118,7 @@ namespace UnityEngine
 		internal GameObject _gameObject;
 		public GameObject gameObject { get { return _gameObject; } internal set { _gameObject = value; } }
 		public Transform transform { get { return _gameObject.transform; } }
-		public string tag { get { return _gameObject.tag; } }
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 		public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
 		// Engine components advance their own state once a frame, after the scripts' Update.
@@ -214,7 +210,7 @@ namespace UnityEngine
 			foreach (GameObject go in Objects.ToArray()) Kill(go);
 			Objects.Clear(); _live.Clear(); _colliders.Clear(); _coroutines.Clear(); _destroyQueue.Clear(); _later.Clear();
 			_frame = 0; _phase = 0; _back = _backNext = false; _pendingScene = null; Quit = false;
-			Time.time = 0; Time.realtimeSinceStartup = 0;
+			Time.time = 0;
 			Resources._cache.Clear();
 			Application.persistentDataPath = System.IO.Path.Combine(root, "files");
 			System.IO.Directory.CreateDirectory(Application.persistentDataPath);
@@ -239,7 +235,6 @@ namespace UnityEngine
 		public static void Frame() {
 			_frame++;
 			Time.time += Time.deltaTime;
-			Time.realtimeSinceStartup += Time.deltaTime;
 			_back = _backNext; _backNext = false;
 
 			List<Action> later = _later; _later = new List<Action>();
@@ -257,7 +252,9 @@ namespace UnityEngine
 			foreach (Behaviour b in list)
 				if (b._started && b.isActiveAndEnabled) Call(b, "Update");
 			foreach (Behaviour b in list)
-				if (b.isActiveAndEnabled) Guard(() => b.Tick(Time.deltaTime));
+				if (b.isActiveAndEnabled) {
+					try { b.Tick(Time.deltaTime); } catch (Exception e) { Debug.LogError(e); }
+				}
 
 			_phase++;
 			foreach (Coroutine c in _coroutines.ToArray()) if (!c._done && Ready(c)) Step(c);
@@ -281,7 +278,6 @@ namespace UnityEngine
 			if (w is WaitForSeconds) return Time.time >= c._until - 0.0001f;
 			if (w is WaitForSecondsRealtime) return RealTime() >= c._until;
 			if (w is Coroutine) return ((Coroutine)w)._done;
-			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
 			return _frame > c._frame;
 		}
 

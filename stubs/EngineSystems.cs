@@ -81,7 +81,6 @@ namespace UnityEngine
 	{
 		public const float deltaTime = 1f / 50f;
 		public static float time { get; internal set; }
-		public static float realtimeSinceStartup { get; internal set; }
 	}
 
 	public enum RuntimePlatform { WindowsEditor, IPhonePlayer, Android }
