@@ -11,6 +11,23 @@ using Xunit;
 public class JobTests
 {
 	[Fact]
+	public void Job00_HostRunsTheCommandsOfStandardInput()
+	{
+		string folder = Play.NewFolder();
+		Directory.CreateDirectory(folder);
+		Directory.SetCurrentDirectory(folder);
+		Play.Restore();
+		Console.SetIn(new StringReader("wait 3\ntap NewgameUI OnClickCancel\nwait 10\nscreen\ntap ShopUI Buy 1\nback\nwait 0.1\nscreen\n"));
+		string output = Play.Capture(() => Program.Main(new string[0]));
+		Assert.Contains("tap: NewgameUI.OnClickCancel", output);
+		Assert.Contains("Day: DAY 1", output);
+		Assert.Contains("Food: ", output);
+		Assert.Contains("tap: no active ShopUI", output);
+		Assert.Contains("Message: " + StringManager.GetString("ask_exit"), output);
+		Assert.True(File.Exists(Path.Combine(folder, "save", "save.dat")));
+	}
+
+	[Fact]
 	public void Job01_StartAsksForANewGameThenOpensTheSavedDay()
 	{
 		string root = Play.NewFolder();

@@ -21,8 +21,8 @@ public static class Play
 
 	static List<KeyValuePair<FieldInfo, object>> _initial;
 
-	/// <summary>A fresh start of the program in the folder, as a new process: every static of the game and the stand-ins as at first.</summary>
-	public static void Start(string root)
+	/// <summary>Every static of the game and the stand-ins as at first.</summary>
+	public static void Restore()
 	{
 		if (_initial == null) {
 			_initial = new List<KeyValuePair<FieldInfo, object>>();
@@ -41,6 +41,12 @@ public static class Play
 			field.Key.SetValue(null, value);
 		}
 		UnityEngine.Random.InitState(7);
+	}
+
+	/// <summary>A fresh start of the program in the folder, as a new process.</summary>
+	public static void Start(string root)
+	{
+		Restore();
 		Engine.Reset(root);
 		Scenes.Register();
 		Engine.LoadScene("LoadingScene");
