@@ -23,7 +23,6 @@ namespace UnityEngine
 		public static implicit operator bool(Object o) { return !IsNull(o); }
 		public override bool Equals(object o) { return o is Object && this == (Object)o; }
 		public override int GetHashCode() { return base.GetHashCode(); }
-		public override string ToString() { return name; }
 
 		public static Object Instantiate(Object original) { return Engine.Clone(original, null); }
 		public static Object Instantiate(Object original, Transform parent) { return Engine.Clone(original, parent); }
@@ -263,8 +262,7 @@ namespace UnityEngine
 			while (_destroyQueue.Count > 0) {
 				Object[] queue = _destroyQueue.ToArray(); _destroyQueue.Clear();
 				foreach (Object o in queue) {
-					if (o is Component && !(o is Transform)) { ((Component)o).gameObject._components.Remove((Component)o); o._destroyed = true; }
-					else if (o is GameObject) Kill((GameObject)o);
+					if (o is GameObject) Kill((GameObject)o);
 					else o._destroyed = true;
 				}
 			}

@@ -51,20 +51,20 @@ public class JobTests
 	[Fact]
 	public void Job02_DayOneIsClearedWithoutTapsAndTheNextDayStarts()
 	{
-		string root = Play.NewGame(false);
+		Play.NewGame(false);
 		Assert.Equal(5, Play.Find("MapRoot").transform.childCount);
 		Assert.Equal(2, ObjectManager.GetAlliesCount());
 
 		Play.WaitUntil(() => UserManager.GetRound() == 2, 240);
 		Assert.Equal(22 * 2, UserManager.GetFood());
-		Assert.Contains("round=\"2\"", Play.SaveText(root));
+		Assert.Contains("round=\"2\"", Play.SaveText());
 		Play.WaitUntil(() => Play.Text("RoundDay") != null && Play.Text("RoundDay").text == "DAY 2", 10);
 	}
 
 	[Fact]
 	public void Job03_TutorialEndsAfterTwoRevives()
 	{
-		string root = Play.NewGame(true);
+		Play.NewGame(true);
 		Assert.True(Play.Find("Tutorial") != null);
 		Assert.Equal(2.01f, UserManager.GetEnergy(), 3);
 		Assert.Equal(0, ObjectManager.GetAlliesCount());
@@ -79,7 +79,7 @@ public class JobTests
 		Assert.False(UserManager._tutorial);
 		Assert.True(Play.Find("Tutorial") == null);
 		Assert.Equal(2, ObjectManager.GetAlliesCount());
-		Assert.Contains("tut=\"False\"", Play.SaveText(root));
+		Assert.Contains("tut=\"False\"", Play.SaveText());
 		Play.Wait(3);
 		Assert.True(ObjectManager.GetPlayer().transform.position.z > z + 5);
 	}
@@ -127,7 +127,7 @@ public class JobTests
 	[Fact]
 	public void Job06_BuyingASkillSpendsFoodAndRaisesItsEffect()
 	{
-		string root = Play.NewGame(true);
+		Play.NewGame(true);
 		Play.Tap("MainUI", "SetTab", "2");
 		Assert.True(Play.Find("AlliesTab") != null && Play.Find("StatusTab") == null);
 		Play.Wait(0.1f);
@@ -141,7 +141,7 @@ public class JobTests
 		Assert.Equal(10000 - cost, UserManager.GetFood());
 		Assert.Equal("Lv 2", Play.Text("Level").text);
 		Assert.Equal(DataManager.GetSkillData(1).GetValue(2), ObjectManager.GetPlayer().GetMaxHP());
-		Assert.Contains("<skill id=\"1\" lv=\"2\"", Play.SaveText(root));
+		Assert.Contains("<skill id=\"1\" lv=\"2\"", Play.SaveText());
 
 		UserManager.SetFood(0);
 		Play.Wait(0.1f);
@@ -188,7 +188,7 @@ public class JobTests
 	[Fact]
 	public void Job08_AFullAdMeterPaysFoodForAnAd()
 	{
-		string root = Play.NewGame(true);
+		Play.NewGame(true);
 		Play.Tap("ADButton", "ShowAD");
 		Play.Wait(1);
 		Assert.Equal(4, UserManager.GetFood());
@@ -201,7 +201,7 @@ public class JobTests
 		Play.Wait(1);
 		Assert.Equal(4 + 150, UserManager.GetFood());
 		Assert.Equal(0f, UserManager.GetAdRate());
-		Assert.Contains("food=\"154\"", Play.SaveText(root));
+		Assert.Contains("food=\"154\"", Play.SaveText());
 		Assert.True(Play.Find("LoadingUI") == null);
 	}
 

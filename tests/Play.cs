@@ -130,7 +130,7 @@ public static class Play
 	}
 
 	/// <summary>The save file, decoded.</summary>
-	public static string SaveText(string root)
+	public static string SaveText()
 	{
 		return Util.ReadStringFromFile("save.dat");
 	}
