@@ -84,9 +84,11 @@ public class ADButtonUI : MonoBehaviour
         if (gauge < 1.0f)
             gauge = 1.0f;
         
-		UserManager.AddFood((int)(UserManager.GetRound() * 150 * gauge * add));
-		UserManager.ResetAD();
-		UserManager.Save();
+		if (success) {
+			UserManager.AddFood((int)(UserManager.GetRound() * 150 * gauge * add));
+			UserManager.ResetAD();
+			UserManager.Save();
+		}
 		
 		PopupManager.DisableLoadingUI();
         _showAd = false;

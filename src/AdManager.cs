@@ -23,6 +23,7 @@ public class AdManager : MonoBehaviour
 	/// Set by ShowHouseAD; read when the interstitial finishes loading.
 	/// </summary>
 	private static bool _showHouseAD = false;
+	private static bool _houseADLoaded = false;
 
 	private static int _adStep = -1;
 
@@ -83,8 +84,9 @@ public class AdManager : MonoBehaviour
 
 	public void OnLoadHouseAd()
 	{
-		// Unsubscribes on the first load, so this handler runs only once per session.
+		// Unsubscribes on the first load, so the load event reaches this handler only once per session.
 		GoogleMobileAd.OnInterstitialLoaded -= _instance.OnLoadHouseAd;
+		_houseADLoaded = true;
 		if(_showHouseAD)
 		{
 			_showHouseAD = false;
@@ -93,11 +95,14 @@ public class AdManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only records the request; the interstitial shows when the load event arrives.
+	/// Records the request; the interstitial shows when the load event arrives, or at once if it
+	/// has already loaded.
 	/// </summary>
 	public static void ShowHouseAD()
 	{
 		_showHouseAD = true;
+		if(_houseADLoaded)
+			_instance.OnLoadHouseAd();
 	}
 
 	private void OnApplicationPause(bool pauseStatus)

@@ -135,7 +135,7 @@ public class Bullet : MonoBehaviour
 		// Healing takes priority over splash and direct damage.
 		if ( _regen == true )
 		{
-			Unit unit = _target.GetComponent<Unit>();
+			Unit unit = _target != null ? _target.GetComponent<Unit>() : null;
 			if ( unit != null )
 			{
 				ObjectManager.RegenAI(unit);

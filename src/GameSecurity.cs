@@ -267,7 +267,7 @@ namespace GameSecurity {
 
 				output[i3] = xor;
 				output[i3 + 1] = (byte)(input[i] ^ xor);
-				output[i3 + 2] = (byte)(output[i3 + 1] ^ xor);
+				output[i3 + 2] = MakeKey();
 			}
 		}
 
@@ -416,7 +416,7 @@ namespace GameSecurity {
 
 				output[i3] = xor;
 				output[i3 + 1] = (byte)(input[i] ^ xor);
-				output[i3 + 2] = (byte)(output[i3 + 1] ^ xor);
+				output[i3 + 2] = MakeKey();
 			}
 		}
 
@@ -552,7 +552,7 @@ namespace GameSecurity {
 
 				output[i3] = xor;
 				output[i3 + 1] = (byte)(input[i] ^ xor);
-				output[i3 + 2] = (byte)(output[i3 + 1] ^ xor);
+				output[i3 + 2] = MakeKey();
 			}
 		}
 
@@ -688,7 +688,7 @@ namespace GameSecurity {
 
 				output[i3] = xor;
 				output[i3 + 1] = (byte)(input[i] ^ xor);
-				output[i3 + 2] = (byte)(output[i3 + 1] ^ xor);
+				output[i3 + 2] = MakeKey();
 			}
 		}
 

@@ -963,6 +963,8 @@ public class ObjectManager : MonoBehaviour
         int enemyPower = UserManager.GetSkillLevel(SKILL.AI_POWER);
 
         Unit u = CreateAI();
+        if (u == null)
+            return;
 
         u.Initialize(id, enemyHp, enemyPower, 1, 1);
         u.SetPosition(pos);

@@ -29,6 +29,7 @@ public class ProgressBar : MonoBehaviour {
 	}
 	
 	public void SetOriginSize(Vector2 size){
+		Initialize();
 		_originSize = size;
 		// Re-applying the last rate makes the bar resize at once to the new origin size.
 		SetRate( _rate );
@@ -36,9 +37,12 @@ public class ProgressBar : MonoBehaviour {
 
 	public void SetRate( float rate ){
 		Initialize();
-		// Only the upper bound is clamped; a rate below zero is passed through to the width.
+		// The rate is clamped to 0..1, so the width stays between empty and full.
 		if( 1f < rate ){
 			rate = 1f;
+		}
+		if( rate < 0f ){
+			rate = 0f;
 		}
 		_rate = rate;
 		_image.rectTransform.sizeDelta = new Vector2( _originSize.x * rate, _originSize.y );

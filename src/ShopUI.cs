@@ -32,6 +32,11 @@ public class ShopUI : MonoBehaviour
     {
     }
 
+	void OnDestroy()
+	{
+		PurchaseManager.PurchaseResult -= PurchaseResult;
+	}
+
 	//! 초기화
 	public void Initialize()
 	{

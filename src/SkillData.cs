@@ -40,14 +40,14 @@ public class SkillData{
         case SKILL_TAB.STATUS:
             // For example lv 10 and cost 100 gives 136, which UpInt leaves as is because it is
             // below 1000.
-            cost = (int)((lv * 2.45f + (int)_cost) * Mathf.Pow(1.0093f, lv));
+            cost = (long)((lv * 2.45f + (int)_cost) * Mathf.Pow(1.0093f, lv));
             break;
         case SKILL_TAB.ALLIES:
-            cost = (int)((lv * 4 + (int)_cost) * Mathf.Pow(1.0097f, lv));
+            cost = (long)((lv * 4 + (int)_cost) * Mathf.Pow(1.0097f, lv));
             break;
         default:
             // Quadratic cost: cost * lv^2 + cost, so lv 0 still costs the base cost.
-            cost = (int)((int)_cost * Mathf.Pow(lv, 2) + (int)_cost);
+            cost = (long)((int)_cost * Mathf.Pow(lv, 2) + (int)_cost);
             break;
         }
         cost = Util.UpInt(cost, 3);

@@ -332,7 +332,7 @@ public class Unit : MonoBehaviour
 		_status = s;
 
 		if (_status == UNIT_STATUS.READY || _status == UNIT_STATUS.IDLE) {
-			if(_agent.isActiveAndEnabled || _agent.isOnNavMesh) {
+			if(_agent.isActiveAndEnabled && _agent.isOnNavMesh) {
 				_agent.Stop ();
 			}
 			// This resets any offset the body picked up while moving.

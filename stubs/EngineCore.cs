@@ -324,6 +324,7 @@ namespace UnityEngine
 		static void Kill(GameObject go) {
 			if (go._destroyed) return;
 			for (int i = go.transform.childCount - 1; i >= 0; i--) Kill(go.transform.GetChild(i).gameObject);
+			foreach (Component c in go._components) if (c is Behaviour && ((Behaviour)c)._awoken) Call(c, "OnDestroy");
 			go._destroyed = true;
 			foreach (Component c in go._components) c._destroyed = true;
 			if (go.transform._parent != null) go.transform._parent._children.Remove(go.transform);
@@ -337,7 +338,7 @@ namespace UnityEngine
 			try { a(); } catch (Exception e) { Debug.LogError(e); }
 		}
 
-		/// <summary>Calls a message method (Awake, Start, Update, or an animation event) by name, as Unity does.</summary>
+		/// <summary>Calls a message method (Awake, Start, Update, OnDestroy, or an animation event) by name, as Unity does.</summary>
 		internal static void Call(Component target, string method) {
 			Type type = target.GetType();
 			string key = type.FullName + ":" + method;

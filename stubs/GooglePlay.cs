@@ -2,7 +2,8 @@
 // (GooglePlayConnection, sign-in) and the saved games (GooglePlaySavedGamesManager, snapshots and
 // their results). Not the real service: sign-in succeeds, and a snapshot is a file in the folder
 // <root>/cloud/ (beside Application.persistentDataPath), so a saved game is found by a later load,
-// also after a restart. Every callback arrives on a later frame.
+// also after a restart; listing the saved games fails when a snapshot file can't be read. Every
+// callback arrives on a later frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -128,19 +129,27 @@ public class GooglePlaySavedGamesManager
 	public void LoadAvailableSavedGames()
 	{
 		_availableGameSaves.Clear();
-		if(Directory.Exists(Folder))
+		bool succeeded = true;
+		try
 		{
-			foreach(string file in Directory.GetFiles(Folder, "*.snapshot"))
+			if(Directory.Exists(Folder))
 			{
-				_availableGameSaves.Add(ReadSnapshot(file).meta);
+				foreach(string file in Directory.GetFiles(Folder, "*.snapshot"))
+				{
+					_availableGameSaves.Add(ReadSnapshot(file).meta);
+				}
 			}
+		}
+		catch(IOException)
+		{
+			succeeded = false;
 		}
 
 		UnityEngine.Engine.Later(() => {
 			if(ActionAvailableGameSavesLoaded != null)
 			{
 				GooglePlayResult result = new GooglePlayResult();
-				result.IsSucceeded = true;
+				result.IsSucceeded = succeeded;
 				ActionAvailableGameSavesLoaded(result);
 			}
 		});

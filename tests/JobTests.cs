@@ -197,6 +197,10 @@ public class JobTests
 		Play.Wait(0.1f);
 		Assert.Equal("100%", Play.Text("AdPercent").text);
 		Assert.True(Play.Find("AdOn") != null);
+		// A skipped or failed ad pays nothing and keeps the meter full.
+		Play.Find("ADButton").GetComponent<ADButtonUI>().AdCallback(false);
+		Assert.Equal(4, UserManager.GetFood());
+		Assert.Equal(1f, UserManager.GetAdRate());
 		Play.Tap("ADButton", "ShowAD");
 		Play.Wait(1);
 		Assert.Equal(4 + 150, UserManager.GetFood());
@@ -279,6 +283,15 @@ public class JobTests
 		Play.Wait(1);
 		Assert.Equal("DAY 4", Play.Text("Day").text);
 		Assert.Equal(77, UserManager.GetFood());
+
+		// When the list of saved games fails to load, the load still answers, with its failure popup.
+		File.WriteAllText(Path.Combine(root, "cloud", "broken.snapshot"), "");
+		File.Delete(Path.Combine(root, "save.dat"));
+		Play.Start(root);
+		Play.Wait(1.5f);
+		Play.Tap("NewgameUI", "OnClickOK");
+		Play.Wait(4);
+		Assert.Equal(StringManager.GetString("cloud_load_failure"), Play.Text("Message").text);
 	}
 
 	[Fact]
@@ -380,10 +393,12 @@ public class JobTests
 
 		GameObject bar = new GameObject("Bar", typeof(Image), typeof(ProgressBar));
 		bar.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 20);
+		bar.GetComponent<ProgressBar>().SetOriginSize(new Vector2(200, 20));
+		Assert.Equal(200f, bar.GetComponent<RectTransform>().sizeDelta.x);
 		bar.GetComponent<ProgressBar>().SetRate(0.25f);
-		Assert.Equal(25f, bar.GetComponent<RectTransform>().sizeDelta.x);
+		Assert.Equal(50f, bar.GetComponent<RectTransform>().sizeDelta.x);
 		bar.GetComponent<ProgressBar>().SetRate(10, 20, 25);
-		Assert.Equal(100f, bar.GetComponent<RectTransform>().sizeDelta.x);
+		Assert.Equal(200f, bar.GetComponent<RectTransform>().sizeDelta.x);
 
 		GameObject parent = new GameObject("Parent");
 		GameObject point = new GameObject("Point", typeof(RegenPoint));

@@ -98,6 +98,12 @@ public class RuleTests
 		Assert.Equal(3.5f, UserManager.GetHardSkinTime());
 		Assert.False(UserManager._tutorial);
 		Assert.True(UserManager._review);
+
+		// Held in memory, the third byte of each stored triple is not the value's own byte.
+		foreach (object held in new object[] { (GameSecurity.SInt32)17, (GameSecurity.SInt64)1234567L, (GameSecurity.SFloat)12.5f, (GameSecurity.SBool)true }) {
+			byte[] stored = Play.Field<byte[]>(held, "_bytes");
+			Assert.Contains(Enumerable.Range(0, stored.Length / 3), i => stored[i * 3 + 2] != (stored[i * 3] ^ stored[i * 3 + 1]));
+		}
 	}
 
 	[Fact]

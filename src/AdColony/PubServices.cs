@@ -7,7 +7,7 @@ namespace AdColony
   /// Marked as flags so push styles can be combined with bitwise OR; None (0) allows no push style.
   /// </summary>
   [System.Flags]
-  public enum PubServicesPushNotificationType { None = 0, Badge = 1, Sound = 2, Alert = 3 }
+  public enum PubServicesPushNotificationType { None = 0, Badge = 1, Sound = 2, Alert = 4 }
   /// <summary>
   /// Not a flags enum: exactly one status holds at a time, and an unset field reads as Unknown (0).
   /// </summary>
