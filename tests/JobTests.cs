@@ -284,14 +284,19 @@ public class JobTests
 		Assert.Equal("DAY 4", Play.Text("Day").text);
 		Assert.Equal(77, UserManager.GetFood());
 
-		// When the list of saved games fails to load, the load still answers, with its failure popup.
+		// With no saved game in the cloud, or when the list of saved games fails to load, the load
+		// still answers, with its failure popup.
+		Func<string, string> loadOnNewStart = folder => {
+			Play.Start(folder);
+			Play.Wait(1.5f);
+			Play.Tap("NewgameUI", "OnClickOK");
+			Play.Wait(4);
+			return Play.Text("Message").text;
+		};
+		Assert.Equal(StringManager.GetString("cloud_load_failure"), loadOnNewStart(Play.NewFolder()));
 		File.WriteAllText(Path.Combine(root, "cloud", "broken.snapshot"), "");
 		File.Delete(Path.Combine(root, "save.dat"));
-		Play.Start(root);
-		Play.Wait(1.5f);
-		Play.Tap("NewgameUI", "OnClickOK");
-		Play.Wait(4);
-		Assert.Equal(StringManager.GetString("cloud_load_failure"), Play.Text("Message").text);
+		Assert.Equal(StringManager.GetString("cloud_load_failure"), loadOnNewStart(root));
 	}
 
 	[Fact]
