@@ -794,6 +794,10 @@ public class Unit : MonoBehaviour
 	}
 
 	public void Damage(float damage) {
+		// A dead unit takes no more damage, so a hit that lands on its body does not make it die again.
+		if (!IsLive ()) {
+			return;
+		}
 		// While hard skin lasts, player-team units take no damage at all.
 		if (_team == TEAM.PLAYER && UserManager.GetHardSkinTime () > 0.0f) {
 			return;

@@ -55,6 +55,12 @@ public class JobTests
 		Assert.Equal(5, Play.Find("MapRoot").transform.childCount);
 		Assert.Equal(2, ObjectManager.GetAlliesCount());
 
+		// A kill pays its food once, even when a second hit lands on the body.
+		Unit enemy = Play.Units("_enemyList")[0];
+		enemy.Damage(100000);
+		enemy.Damage(100000);
+		Assert.Equal(2, UserManager.GetFood());
+
 		Play.WaitUntil(() => UserManager.GetRound() == 2, 240);
 		Assert.Equal(22 * 2, UserManager.GetFood());
 		Assert.Contains("round=\"2\"", Play.SaveText());
