@@ -76,7 +76,7 @@ public class ADButtonUI : MonoBehaviour
     
     public void AdCallback(bool success)
 	{
-        SkillData skillData = DataManager.GetSkillData(303);
+        SkillData skillData = DataManager.GetSkillData((int)SKILL.AD_BONUS);
         // Skill value is a percent bonus, e.g. 20 makes the reward 1.2 times larger.
         float add = 1.0f + skillData.GetValue(UserManager.GetSkillLevel(SKILL.AD_BONUS)) / 100.0f;
         float gauge = UserManager.GetRound() * 0.3f;

@@ -188,7 +188,7 @@ public class ObjectManager : MonoBehaviour
         }
 
         //새로 AI 생성
-        SkillData data = DataManager.GetSkillData(3*100+2);
+        SkillData data = DataManager.GetSkillData((int)SKILL.STARTING_ALLIES);
 		int maxAI = 2 + (int)data.GetValue(UserManager.GetSkillLevel(SKILL.STARTING_ALLIES));
 
         Vector3 pos = startPos;

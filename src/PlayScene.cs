@@ -67,7 +67,7 @@ public class PlayScene : MonoBehaviour {
 		
 		SoundManager.PlayBGM("Sound/BGM", true);
 		
-		_enegrySkill = DataManager.GetSkillData(5);
+		_enegrySkill = DataManager.GetSkillData((int)SKILL.V_ADD);
 		
 		_mainUI.EnableTutorial(false);
 		_dieUI.gameObject.SetActive(false);

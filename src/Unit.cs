@@ -173,9 +173,9 @@ public class Unit : MonoBehaviour
 		// Id 0 takes its HP, power and sub power from skill data 1 to 3, and its speed always from
 		// level 1.
 		if (_id == 0) {
-			SkillData hp = DataManager.GetSkillData (1);
-			SkillData power = DataManager.GetSkillData (2);
-			SkillData sub = DataManager.GetSkillData (3);
+			SkillData hp = DataManager.GetSkillData ((int)SKILL.PLAYER_HP);
+			SkillData power = DataManager.GetSkillData ((int)SKILL.PLAYER_POWER);
+			SkillData sub = DataManager.GetSkillData ((int)SKILL.PLAYER_SUB);
 
 			// The cast truncates fractional skill values.
 			_maxHP = (int)hp.GetValue (hpLV);
@@ -416,7 +416,7 @@ public class Unit : MonoBehaviour
 				}
                 UserManager.AddFood(food);
 
-				SkillData skill = DataManager.GetSkillData (301);
+				SkillData skill = DataManager.GetSkillData ((int)SKILL.AUTO_GEN);
 				float prob = skill.GetValue (UserManager.GetSkillLevel (SKILL.AUTO_GEN));
 				// Random.Range with ints returns 0..99, so prob 30 regenerates about 30% of the
 				// time, and prob 100 or more always does.
@@ -653,7 +653,7 @@ public class Unit : MonoBehaviour
 			// 주인공의 경우 추가 공격 계산
 			int power = _power;
 			if (_id == 0) {
-				SkillData skill = DataManager.GetSkillData (304);
+				SkillData skill = DataManager.GetSkillData ((int)SKILL.READER);
 				float addPower = skill.GetValue (UserManager.GetSkillLevel (SKILL.READER));
 				// The leader's bonus grows with the ally count. For example, _power 10, skill
 				// value 5 and 4 allies give 10*5*4/100 = 2, so power is 12.

@@ -202,7 +202,7 @@ public class UserManager : MonoBehaviour {
 
     public static void CheckEnegryMax()
     {
-        SkillData data = DataManager.GetSkillData(4);
+        SkillData data = DataManager.GetSkillData((int)SKILL.V_MAX);
         int lv = UserManager.GetSkillLevel(SKILL.V_MAX);
 
         if (data != null)
@@ -333,10 +333,10 @@ public class UserManager : MonoBehaviour {
 	}
 
 	public static void CalcActiveSkillValue() {
-		SkillData data = DataManager.GetSkillData(102);
+		SkillData data = DataManager.GetSkillData((int)SKILL.BERSERKER);
 		_instance._berserkerValue = data.GetValue(GetSkillLevel(SKILL.BERSERKER));
 
-		SkillData data2 = DataManager.GetSkillData(103);
+		SkillData data2 = DataManager.GetSkillData((int)SKILL.MORE_FOOD);
 		_instance._moreFoodValue = data2.GetValue(GetSkillLevel(SKILL.MORE_FOOD));
 	}
 
@@ -371,7 +371,7 @@ public class UserManager : MonoBehaviour {
 	}
 
 	public static void CalcWaveSpeed() {
-		SkillData data = DataManager.GetSkillData(305);
+		SkillData data = DataManager.GetSkillData((int)SKILL.FAST_READY);
 		// The base speed of 5 rises by a percentage. For example, a value of 20 gives 5 × 1.2 =
 		// 6.0.
 		_instance._waveSpeed = 5.0f * (1.0f + data.GetValue(GetSkillLevel(SKILL.FAST_READY)) / 100.0f);
