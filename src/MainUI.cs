@@ -82,9 +82,9 @@ public class MainUI : MonoBehaviour
 	void Update()
     {
         // Bar width is the energy fraction, so half energy gives a scale of 0.5.
-        _energyBar.transform.localScale = new Vector3(UserManager.GetEnergy() / UserManager.GetEnengryMax(), 1.0f, 1.0f);
+        _energyBar.transform.localScale = new Vector3(UserManager.GetEnergy() / UserManager.GetEnergyMax(), 1.0f, 1.0f);
         // Shows one decimal, such as 2.5/10.0.
-        _energyValue.text = string.Format("{0:0.0}/{1:0.0}", UserManager.GetEnergy(), UserManager.GetEnengryMax());
+        _energyValue.text = string.Format("{0:0.0}/{1:0.0}", UserManager.GetEnergy(), UserManager.GetEnergyMax());
 
         // Starting at -1 forces the first frame to write the food text; afterwards it is rewritten
         // only when the value changes.

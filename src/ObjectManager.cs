@@ -156,15 +156,15 @@ public class ObjectManager : MonoBehaviour
             // are laid 100 apart along z.
             int index = Random.Range(1, 11);
 
-            GameObject _mapItem = ResourceManager.Load(string.Format("Prefabs/Map/Map{0}_{1}", stageType, index), _instance._mapRoot.transform);
+            GameObject mapItem = ResourceManager.Load(string.Format("Prefabs/Map/Map{0}_{1}", stageType, index), _instance._mapRoot.transform);
             
-			if (_mapItem == null)
+			if (mapItem == null)
 			{
                 Debug.Log("Error : Map_" + stageType + "_" + index);
             }
             else
             {
-                _mapItem.transform.localPosition = new Vector3(0f, 0f, i * 100);
+                mapItem.transform.localPosition = new Vector3(0f, 0f, i * 100);
             }
         }
 

@@ -21,7 +21,7 @@ public class PlayScene : MonoBehaviour {
 	
 	private PLAY_MODE _mode;
 	
-	private SkillData _enegrySkill;
+	private SkillData _energySkill;
 
 	/// <summary>
 	/// Static, so it survives scene reloads; the house ad is shown only on the first Start in the
@@ -67,7 +67,7 @@ public class PlayScene : MonoBehaviour {
 		
 		SoundManager.PlayBGM("Sound/BGM", true);
 		
-		_enegrySkill = DataManager.GetSkillData((int)SKILL.V_ADD);
+		_energySkill = DataManager.GetSkillData((int)SKILL.V_ADD);
 		
 		_mainUI.EnableTutorial(false);
 		_dieUI.gameObject.SetActive(false);
@@ -263,7 +263,7 @@ public class PlayScene : MonoBehaviour {
 					}else {
 						// Energy per second comes from the skill value at its level, e.g. value 2
 						// at 50 fps adds 0.04 per frame.
-						float add =  _enegrySkill.GetValue(UserManager.GetSkillLevel(SKILL.V_ADD));
+						float add =  _energySkill.GetValue(UserManager.GetSkillLevel(SKILL.V_ADD));
 						
 						UserManager.AddEnergy(Time.deltaTime * add);
 						UserManager.AddAd(Time.deltaTime);

@@ -83,9 +83,9 @@ public class PopupManager : MonoBehaviour {
 
 				// Dialogs with a cancel path get their cancel handler instead of being hidden, so
 				// the caller's callback still runs.
-				OkCancelUI canceUI = popUpUI.GetComponent<OkCancelUI>();
-				if(canceUI != null) {
-					canceUI.OnClickCancel();
+				OkCancelUI cancelUI = popUpUI.GetComponent<OkCancelUI>();
+				if(cancelUI != null) {
+					cancelUI.OnClickCancel();
 					return true;
 				}
 

@@ -76,7 +76,7 @@ public class SkillCellUI : MonoBehaviour {
 				int sub   = UserManager.GetSkillLevel(SKILL.PLAYER_SUB);
 				ObjectManager.GetPlayer().ResetStats(hp, power, 1, sub);
 				
-				UserManager.CheckEnegryMax();
+				UserManager.CheckEnergyMax();
 				break;
 			case SKILL_TAB.ACTIVE:
 				UserManager.CalcActiveSkillValue();

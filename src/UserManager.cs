@@ -58,7 +58,7 @@ public class UserManager : MonoBehaviour {
 
             // These values come from skill levels, so they must run after Load or Clear has set
             // those levels.
-            CheckEnegryMax();
+            CheckEnergyMax();
 			CalcWaveSpeed();
 			CalcActiveSkillValue();
 		}
@@ -200,7 +200,7 @@ public class UserManager : MonoBehaviour {
 		Util.WriteStringToFile(xml.OuterXml, SAVE_FILE);
 	}
 
-    public static void CheckEnegryMax()
+    public static void CheckEnergyMax()
     {
         SkillData data = DataManager.GetSkillData((int)SKILL.V_MAX);
         int lv = UserManager.GetSkillLevel(SKILL.V_MAX);
@@ -249,7 +249,7 @@ public class UserManager : MonoBehaviour {
 		return _instance._energy;
 	}
 	
-	public static float GetEnengryMax() {
+	public static float GetEnergyMax() {
 		return _instance._energyMax;
 	}
 

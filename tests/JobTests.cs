@@ -109,7 +109,7 @@ public class JobTests
 		float energy = UserManager.GetEnergy();
 		Play.Wait(5);
 		Assert.Equal(energy + 5 * 0.1f, UserManager.GetEnergy(), 1);
-		Assert.Equal(string.Format("{0:0.0}/{1:0.0}", UserManager.GetEnergy(), UserManager.GetEnengryMax()), Play.Text("Energy").text);
+		Assert.Equal(string.Format("{0:0.0}/{1:0.0}", UserManager.GetEnergy(), UserManager.GetEnergyMax()), Play.Text("Energy").text);
 	}
 
 	[Fact]
@@ -160,7 +160,7 @@ public class JobTests
 		Play.Tap("BuyButton#4", "Buy");
 		Assert.Equal("MAX", Play.Text("Max").text);
 		Assert.Equal(4, Play.Count("BuyButton"));
-		Assert.Equal(DataManager.GetSkillData(4).GetValue(max), UserManager.GetEnengryMax());
+		Assert.Equal(DataManager.GetSkillData(4).GetValue(max), UserManager.GetEnergyMax());
 	}
 
 	[Fact]
