@@ -68,8 +68,8 @@ public class ADButtonUI : MonoBehaviour
 		if (UserManager.GetAdRate() >= 1.0f) {
             _showAd = true;
 			PopupManager.EnableLoadingUI();
-			if (!AdManager.ShowAd(new AdCallback(AdCallback))) {
-				PopupManager.OKPopup(0, "ad_error", new PopupCallback(ErrorPopupCallback));
+			if (!AdManager.ShowAd(AdCallback)) {
+				PopupManager.OKPopup(0, "ad_error", ErrorPopupCallback);
 			}
         }
 	}

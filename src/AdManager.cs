@@ -269,7 +269,7 @@ public class AdManager : MonoBehaviour
 
 	private static void AdColonyReward(string zoneId, bool success, string name, int amount)
 	{
-		Debug.Log(string.Format("AdColony.Ads.OnRewardGranted called\n\tzoneId: {0}\n\tsuccess: {1}\n\tname: {2}\n\tamount: {3}",new object[] { zoneId, success, name, amount }));
+		Debug.Log(string.Format("AdColony.Ads.OnRewardGranted called\n\tzoneId: {0}\n\tsuccess: {1}\n\tname: {2}\n\tamount: {3}", zoneId, success, name, amount));
 		_adCallback(success);
 		AdOptions adOption = new AdOptions();
 		adOption.ShowPrePopup = false;

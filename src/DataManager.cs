@@ -212,7 +212,7 @@ public class DataManager : MonoBehaviour
 
 			// Convert.ToByte only accepts ids from 0 to 255. A larger or non-numeric id throws and
 			// stops the whole load.
-			data._id = (SInt32)(int)Convert.ToByte (node.GetAttribute ("id").value);
+			data._id = (SInt32)Convert.ToByte (node.GetAttribute ("id").value);
 
 			string strTeam = node.GetAttributeText ("team");
 
@@ -305,7 +305,7 @@ public class DataManager : MonoBehaviour
 			BuildingData data = new BuildingData ();
 
 			// As with characters, building ids must fit in a byte (0 to 255), or the load throws.
-			data._id = (SInt32)(int)Convert.ToByte (node.GetAttribute ("id").value);
+			data._id = (SInt32)Convert.ToByte (node.GetAttribute ("id").value);
 			data._name = node.GetAttribute ("name").value;
 
 			// Type

@@ -16,7 +16,7 @@ public class GameObjectCache {
 				_currentIndex = 0;
 			}
 			
-			GameObject obj = (GameObject)_objList[_currentIndex];
+			GameObject obj = _objList[_currentIndex];
 			
 			if(obj == null) {
 				obj = GameObject.Instantiate(_targetObj) as GameObject;

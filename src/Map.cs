@@ -10,9 +10,4 @@ public class Map : MonoBehaviour
     public GameObject   _group2PM;
     public GameObject   _group6PM;
     public GameObject   _group10PM;
-
-    public Map()
-    {
-
-    }
 }

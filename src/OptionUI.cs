@@ -30,7 +30,7 @@ public class OptionUI : MonoBehaviour
 	
 	public void SaveToCloud()
 	{
-		PopupManager.OKCancelPopup(0, "ask_save", new PopupCallback(SaveCloudCallback));
+		PopupManager.OKCancelPopup(0, "ask_save", SaveCloudCallback);
 	}
 
 	public void ChangeBGM(bool enable)

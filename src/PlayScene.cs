@@ -41,7 +41,7 @@ public class PlayScene : MonoBehaviour {
 			// Caps the width at 720 and keeps the aspect ratio, e.g. 1440x2560 gives scale 0.5 and
 			// 720x1280.
 			if (device.width > 720) {
-				float scale = 720.0f / (float)device.width;
+				float scale = 720.0f / device.width;
 				float height = device.height * scale;
 				
 				Screen.SetResolution(720, (int)height, true);
@@ -180,7 +180,7 @@ public class PlayScene : MonoBehaviour {
 			return;
 		
 
-		PopupManager.OKCancelPopup(0, "ask_exit", new PopupCallback(ExitPopupCallback));
+		PopupManager.OKCancelPopup(0, "ask_exit", ExitPopupCallback);
 	}
 	
 	public void ExitPopupCallback(int id, string buttonName)
@@ -246,7 +246,7 @@ public class PlayScene : MonoBehaviour {
 					// below, even if the player declines.
 					if (next > 20 && !UserManager._review) {
 						UserManager._review = true;
-						PopupManager.OKCancelPopup(1, "ask_review", new PopupCallback(ReviewCallback));
+						PopupManager.OKCancelPopup(1, "ask_review", ReviewCallback);
 					}
 					
 					UserManager.Save();

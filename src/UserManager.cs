@@ -396,7 +396,7 @@ public class UserManager : MonoBehaviour {
 		yield return new WaitForEndOfFrame();
 		// The handler is added before the request so a callback that fires at once is caught. Each
 		// handler removes itself, so repeated loads do not stack handlers.
-		PlatformManager.LoadResult += new System.Action<string,string,bool>(CloudLoadResult);
+		PlatformManager.LoadResult += CloudLoadResult;
 		PlatformManager.Load(KEY);
 	}
 
@@ -420,7 +420,7 @@ public class UserManager : MonoBehaviour {
 	IEnumerator WaitForCloudSave() {
 		PopupManager.EnableLoadingUI();
 		yield return new WaitForEndOfFrame();
-		PlatformManager.SaveResult += new System.Action<bool>(CloudSaveResult);
+		PlatformManager.SaveResult += CloudSaveResult;
 		PlatformManager.Save(KEY, Util.ReadEncryFromFile(SAVE_FILE));
 	}
 	

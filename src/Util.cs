@@ -91,9 +91,8 @@ public class Util
 			FileStream file = new FileStream( filePath, FileMode.Open, FileAccess.Read );
 			StreamReader reader = new StreamReader(file);
 
-			string str = null;
 			// Only the first line is read, matching the single WriteLine in WriteEncryToFile.
-			str = reader.ReadLine();
+			string str = reader.ReadLine();
 
 			reader.Close();
 			file.Close();
